@@ -255,8 +255,8 @@ namespace ConverterPro1D_StdDll
             }
             else
             {
-                // Returns null when the file already is a FA table, so it is not converted twice.
-                if (this.Is_FA_1D_LUT(ref fileContent))
+                // Returns null when the file is not a FA table.
+                if (!this.Is_FA_1D_LUT(ref fileContent))
                 {
                     return null;
                 }
@@ -666,10 +666,9 @@ namespace ConverterPro1D_StdDll
             // Here the OETF input maximum in 16-bit units becomes the EOTF output maximum.
             int max = (int)Class_1DLUT_Converter.genOetfPara.inputRange.GetValMax_16Bit(); 
             Class_1DLUT_Converter.faPara.eotfOutputMax.val = max > 4190208 ? 4190208 : max;
-            // Unlike the EOTF version these offsets are negated unconditionally, so a positive
-            // minimum gives a negative offset.
-            Class_1DLUT_Converter.faPara.eotfRamOffset.val = -Class_1DLUT_Converter.faPara.oetfOutputMin.val;
-            Class_1DLUT_Converter.faPara.oetfRamOffset.val = -Class_1DLUT_Converter.faPara.eotfOutputMin.val;
+            // As in the EOTF version, an offset is the negated minimum only when that minimum is negative.
+            Class_1DLUT_Converter.faPara.eotfRamOffset.val = Class_1DLUT_Converter.faPara.oetfOutputMin.val >= 0 ? 0 : -Class_1DLUT_Converter.faPara.oetfOutputMin.val;
+            Class_1DLUT_Converter.faPara.oetfRamOffset.val = Class_1DLUT_Converter.faPara.eotfOutputMin.val >= 0 ? 0 : -Class_1DLUT_Converter.faPara.eotfOutputMin.val;
 
 
             return Class_1DLUT_Converter.faPara;
@@ -737,9 +736,9 @@ namespace ConverterPro1D_StdDll
             pos1 = this.Range(pos1, 0, count - 1);
             pos2 = this.Range(pos2, 0, count - 1);
             pos3 = this.Range(pos3, 0, count - 1);
-            // Sample spacing assumed when the table spans 0..65536; e.g. count 1024 gives step 64,
+            // Sample spacing of the table itself; e.g. 0..65535 in 1024 rows gives step 65535 / 1023,
             // so B_Spline receives distances scaled to sample units.
-            double step = 65536.0 / count;
+            double step = (table[count - 1, 0] - table[0, 0]) / (count - 1);
             // At a clamped edge tap the distance is forced to one full step, which gives that tap
             // a B_Spline weight of zero at scaled distance 1.
             double dist0 = (pos0 == 0) ? step : (val - table[pos0, 0]);
@@ -868,7 +867,7 @@ namespace ConverterPro1D_StdDll
 
         /// <summary>
         /// Piecewise cubic kernel of distance in sample units: weight 1 at 0, 0 at 1 and at 2; e.g.
-        /// 0.5 gives 0.4375 and 1.5 gives -0.0625.
+        /// 0.5 gives 0.5625 and 1.5 gives -0.0625.
         /// </summary>
         public double B_Spline(double dVal, double dTimes)
         {
