@@ -40,8 +40,7 @@ namespace BraroRio
                 e.Handled = true;
             }
 
-            // Calls OnKeyDown, not OnPreviewKeyDown, so the base preview handling is skipped.
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
 

@@ -77,12 +77,12 @@ namespace ConverotrGui_WpfApp
 
             //モード選択
             Type_1D_LUT type = 0;
-            // Read_GEN_Eotf reports the detected table kind through type; NONE means the file is
+            // Read_GEN_Eotf reports the detected table kind through type; NoSupport means the file is
             // not usable, and the converter is dropped so later buttons still see "no LUT
             // selected".
             class_1DLUT.Read_GEN_Eotf(fileNameEotf, ref type);
 
-            if (type == Type_1D_LUT.NONE)
+            if (type == Type_1D_LUT.NoSupport)
             {
                 MessageBox.Show("It's not a Supported 1D-LUT!");
                 class_1DLUT = null;
