@@ -17,7 +17,7 @@ namespace ConverterPro3D_StdDll
     {
         private CUBE_3DLUT_PARA cubePara;
         // One row a point in .cube order (red fastest, then green, then blue): R, G, B.
-        private double[,] cubeTable;
+        private double[][] cubeTable;
 
         /// <summary>
         /// Reads a .cube 3D-LUT of any size; false when it can't be read, is a 1D-LUT, has no
@@ -83,14 +83,7 @@ namespace ConverterPro3D_StdDll
                 return false;
             }
 
-            cubeTable = new double[table.Count, 3];
-            for (int i = 0; i < table.Count; i++)
-            {
-                for (int c = 0; c < 3; c++)
-                {
-                    cubeTable[i, c] = table[i][c];
-                }
-            }
+            cubeTable = table.ToArray();
             cubePara = para;
             return true;
         }
@@ -145,7 +138,7 @@ namespace ConverterPro3D_StdDll
                                     int dg = (corner >> 1) & 1;
                                     int db = corner >> 2;
                                     double weight = (dr == 1 ? frac[r] : 1 - frac[r]) * (dg == 1 ? frac[g] : 1 - frac[g]) * (db == 1 ? frac[b] : 1 - frac[b]);
-                                    val += weight * cubeTable[(pos[r] + dr) + (pos[g] + dg) * n + (pos[b] + db) * n * n, c];
+                                    val += weight * cubeTable[(pos[r] + dr) + (pos[g] + dg) * n + (pos[b] + db) * n * n][c];
                                 }
                                 ushort u16 = (ushort)Math.Round(Math.Min(Math.Max(val, 0.0), 1.0) * 65535.0);
                                 data[offset++] = (byte)(u16 & 0xFF);

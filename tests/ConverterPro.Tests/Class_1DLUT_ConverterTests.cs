@@ -9,22 +9,8 @@ using Xunit;
 namespace ConverterPro.Tests
 {
     // The converter keeps its tables in static fields: all its tests stay in this one class.
-    public class Class_1DLUT_ConverterTests : IDisposable
+    public class Class_1DLUT_ConverterTests : TempFolderTests
     {
-        private readonly string dir = Directory.CreateTempSubdirectory().FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string WriteFile(string name, params string[] lines)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
         // An After Effects 1D-LUT (3 columns) of 1024 rows following curve on 0..1.
         private static string[] AeLines(Func<double, double> curve)
         {

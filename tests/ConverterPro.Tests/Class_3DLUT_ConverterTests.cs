@@ -10,15 +10,8 @@ using Xunit;
 
 namespace ConverterPro.Tests
 {
-    public class Class_3DLUT_ConverterTests : IDisposable
+    public class Class_3DLUT_ConverterTests : TempFolderTests
     {
-        private readonly string dir = Directory.CreateTempSubdirectory().FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         // A 2-point cube, red fastest: R = 0.8 r, G = 0.4 g + 0.2 b, B = 1 - r.
         private string WriteCube(string name, int dataLines = 8)
         {
@@ -28,9 +21,7 @@ namespace ConverterPro.Tests
                 int r = i % 2, g = i / 2 % 2, b = i / 4;
                 lines.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", 0.8 * r, 0.4 * g + 0.2 * b, 1 - r));
             }
-            string path = Path.Combine(dir, name);
-            File.WriteAllLines(path, lines);
-            return path;
+            return WriteFile(name, lines.ToArray());
         }
 
         private static int Point(byte[] data, int r, int g, int b, int c)
@@ -48,9 +39,7 @@ namespace ConverterPro.Tests
             Assert.Equal(2, para.lutSize.val);
 
             Assert.False(converter.LoadCubeAny(WriteCube("short.cube", 7)));
-            string oneD = Path.Combine(dir, "1d.cube");
-            File.WriteAllLines(oneD, new[] { "LUT_1D_SIZE 2", "0 0 0", "1 1 1" });
-            Assert.False(converter.LoadCubeAny(oneD));
+            Assert.False(converter.LoadCubeAny(WriteFile("1d.cube", "LUT_1D_SIZE 2", "0 0 0", "1 1 1")));
         }
 
         [Fact]
