@@ -3,6 +3,7 @@ using ConverterPro3D_StdDll;
 using Microsoft.Win32;
 using System.Windows;
 using System.IO;
+using System.Text.RegularExpressions;
 using BraroRio;
 
 namespace ConverotrGui_WpfApp
@@ -224,9 +225,9 @@ namespace ConverotrGui_WpfApp
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Joining with "\\" doubles the separator when SelectedPath is a drive root such
-                // as "C:\", hence the collapse of "\\\\" to "\\".
+                // as "C:\", hence the collapse at the join alone, so a UNC path keeps its leading pair.
                 faLutFilePath.Text = dialog.SelectedPath + "\\" + fileName;
-                faLutFilePath.Text = faLutFilePath.Text.Replace("\\\\", "\\");
+                faLutFilePath.Text = faLutFilePath.Text.Replace("\\\\" + fileName, "\\" + fileName);
             }
         }
 
@@ -298,7 +299,8 @@ namespace ConverotrGui_WpfApp
         //ZIP圧縮チェックboxをクリックした
         private void ClickCompressZIP(object sender, RoutedEventArgs e)
         {
-            fenvelia3DLutFilePath.Text = GetFenvelia3DLutFileName();
+            if (cubeAnyFilePath.Text != "")
+                fenvelia3DLutFilePath.Text = GetFenvelia3DLutFileName();
         }
 
         //3D-LUT.cubファイル選択ダイアログ
@@ -388,7 +390,7 @@ namespace ConverotrGui_WpfApp
             {
                 // Same join and double-separator cleanup as the 1D output folder selection.
                 fenvelia3DLutFilePath.Text = dialog.SelectedPath + "\\" + fileName;
-                fenvelia3DLutFilePath.Text = fenvelia3DLutFilePath.Text.Replace("\\\\", "\\");
+                fenvelia3DLutFilePath.Text = fenvelia3DLutFilePath.Text.Replace("\\\\" + fileName, "\\" + fileName);
             }
         }
 
@@ -401,8 +403,9 @@ namespace ConverotrGui_WpfApp
             string fileName = Path.GetFileName(fullPath);
 
             // Rebuilding from directory plus file name restricts the replacement to the file name,
-            // so a folder named like the suffix is never altered.
-            return dir +"\\"+ fileName.Replace(strFrom, strTo);
+            // so a folder named like the suffix is never altered. The match ignores case, as the
+            // dialog filters do, so "X.CUBE" never maps back to the input path.
+            return dir +"\\"+ Regex.Replace(fileName, Regex.Escape(strFrom), strTo, RegexOptions.IgnoreCase);
         }
     }
 }
