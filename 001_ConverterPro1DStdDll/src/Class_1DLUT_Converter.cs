@@ -8,7 +8,7 @@ namespace ConverterPro1D_StdDll
     public enum Type_1D_LUT
     {
         NoSupport = 0,
-        AutodestLutste = 1,
+        AutodeskLustre = 1,
         AdobeAfterEffects = 2,
         DavinciResolve = 3,
         SonySRW = 4
@@ -182,7 +182,7 @@ namespace ConverterPro1D_StdDll
                 {
                     if (s.Contains("LUT16"))
                     {
-                        type = Type_1D_LUT.AutodestLutste;
+                        type = Type_1D_LUT.AutodeskLustre;
                     }
                 }
             }
@@ -376,9 +376,9 @@ namespace ConverterPro1D_StdDll
         public GEN_1DLUT_PARA Get_Gen_1DLUT_Para(string[] fileHead, ref string[] fileTable,Type_1D_LUT type)
         {
             GEN_1DLUT_PARA gen_Para = new GEN_1DLUT_PARA();
-            if(type == Type_1D_LUT.AutodestLutste)
+            if(type == Type_1D_LUT.AutodeskLustre)
             {
-                gen_Para = Get_AutodestLustre_1DLUT_Para(fileHead,fileTable);
+                gen_Para = Get_AutodeskLustre_1DLUT_Para(fileHead,fileTable);
             }
             if(type == Type_1D_LUT.AdobeAfterEffects)
             {
@@ -478,7 +478,7 @@ namespace ConverterPro1D_StdDll
             return gen_Para;
         }
 
-        public GEN_1DLUT_PARA Get_AutodestLustre_1DLUT_Para(string[] fileHead, string[] fileTable)
+        public GEN_1DLUT_PARA Get_AutodeskLustre_1DLUT_Para(string[] fileHead, string[] fileTable)
         {
             GEN_1DLUT_PARA gen_Para = new GEN_1DLUT_PARA();
 

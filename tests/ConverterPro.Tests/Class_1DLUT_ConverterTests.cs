@@ -40,7 +40,7 @@ namespace ConverterPro.Tests
             var cases = new (string[] lines, Type_1D_LUT type, int size, double inMin, double inMax, double outMin, double outMax)[]
             {
                 (new[] { "TITLE \"Lustre\"", "LUT16", "# input [0..65535]", "# output [0..4095]", "0 0 0 0", "1 10 10 10", "2 4095 4095 4095" },
-                    Type_1D_LUT.AutodestLutste, 65536, 0, 65535, 0, 4095),
+                    Type_1D_LUT.AutodeskLustre, 65536, 0, 65535, 0, 4095),
                 (new[] { "TITLE \"ae\"", "LUT_1D_SIZE 3", "LUT_1D_INPUT_RANGE 0 2", "0.1 0.1 0.1", "0.5 0.5 0.5", "0.9 0.9 0.9" },
                     Type_1D_LUT.AdobeAfterEffects, 3, 0, 2, 0.1, 0.9),
                 (new[] { "# Resolve", "0 0 0 0", "1 100 100 100", "2 1000 1000 1000", "3 1023 1023 1023" },

@@ -117,7 +117,7 @@ namespace ConverotrGui_WpfApp
             dlg = new OpenFileDialog();
             dlg.DefaultExt = ".cube";
             dlg.Filter = "All Supported LUT files(*.lut;*.cube;*.data) | *.lut;*.cube;*.data";
-            dlg.Filter += "| Autodest Lustre 1D-LUT(*.lut) | *.lut";
+            dlg.Filter += "| Autodesk Lustre 1D-LUT(*.lut) | *.lut";
             dlg.Filter += "| Adobe After Effect 1D-LUT(*.cube) | *.cube";
             dlg.Filter += "| Davinci Resolve 1D-LUT(*.data;*.cube) | *.data;*.cube";
             dlg.Filter += "| Sony SRW-1 1D-LUT(*.lut) | *.lut";
