@@ -791,7 +791,7 @@ namespace ConverterPro1D_StdDll
             // If both bracketing outputs are equal the denominator is zero and Weight is not a
             // finite number.
             double Weight = (val - table[pos1, 1]) / (table[pos2, 1] - table[pos1, 1]);
-            return (int)Math.Round(table[pos1,0] + Weight * (table[pos2,0] - table[pos1,0])); ;
+            return (int)Math.Round(table[pos1,0] + Weight * (table[pos2,0] - table[pos1,0]));
         }
 
         public String[] Get_GEN_Head(String[] fileContent)

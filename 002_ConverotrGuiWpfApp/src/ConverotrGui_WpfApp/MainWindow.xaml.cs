@@ -49,10 +49,10 @@ namespace ConverotrGui_WpfApp
                 }
 
                 //実行
-                string[] strLEDs = class_1DLUT.Convert_To_FA_1DLUT(true, CheckOetfRamData.IsChecked);
+                string[] strFaLut = class_1DLUT.Convert_To_FA_1DLUT(true, CheckOetfRamData.IsChecked);
                 string strError = "";
 
-                if (class_1DLUT.WriteLUT(faLutFilePath.Text, strLEDs, ref strError))
+                if (class_1DLUT.WriteLUT(faLutFilePath.Text, strFaLut, ref strError))
                 {
                     MessageBox.Show("Finished!");
                     return;
@@ -77,7 +77,7 @@ namespace ConverotrGui_WpfApp
             class_1DLUT = new Class_1DLUT_Converter();
 
             //モード選択
-            Type_1D_LUT type = 0;
+            Type_1D_LUT type = Type_1D_LUT.NoSupport;
             // Read_GEN_Eotf reports the detected table kind through type; NoSupport means the file is
             // not usable, and the converter is dropped so later buttons still see "no LUT
             // selected".
@@ -146,11 +146,10 @@ namespace ConverotrGui_WpfApp
             if (CheckOetfRamData.IsChecked == false)
                 str = "_FA1DLUT_OnlyEOTF.lut";
 
-            string ret = "";
             // All three extensions are tried in turn so .lut, .cube and .data inputs all map to
             // the same suffix; the replacement touches every match in the file name, not only the
             // extension.
-            ret = ReplaceFileName(genLutFileEotf.Text, ".lut", str);
+            string ret = ReplaceFileName(genLutFileEotf.Text, ".lut", str);
             ret = ReplaceFileName(ret, ".cube", str);
             ret = ReplaceFileName(ret, ".data", str);
 
